@@ -1,0 +1,44 @@
+using System;
+using System.Reflection;
+using Microsoft.Xna.Framework;
+
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
+
+namespace MyGame.Tests
+{
+    // Runs Game1 as Program does; onFrame is called after each frame is drawn, until it returns false.
+    class GameRun : DrawableGameComponent
+    {
+        private readonly Func<Game1, GameTime, bool> onFrame;
+
+        private GameRun(Game1 game, Func<Game1, GameTime, bool> onFrame) : base(game)
+        {
+            this.onFrame = onFrame;
+        }
+
+        public override void Draw(GameTime gameTime)
+        {
+            if (!onFrame((Game1)Game, gameTime) || gameTime.TotalGameTime.TotalSeconds > 60)
+                Game.Exit();
+        }
+
+        public static void Run(Func<Game1, GameTime, bool> onFrame)
+        {
+            using (Game1 game = new Game1())
+            {
+                game.Components.Add(new GameRun(game, onFrame));
+                game.Run();
+            }
+        }
+
+        public static T Get<T>(Game1 game, string field)
+        {
+            return (T)typeof(Game1).GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(game);
+        }
+
+        public static Vector3 CameraPosition(Game1 game)
+        {
+            return Get<FreeCamera>(game, "camera").Position;
+        }
+    }
+}
