@@ -1,6 +1,8 @@
 using System;
+using System.Collections;
 using System.Reflection;
 using Microsoft.Xna.Framework;
+using Microsoft.Xna.Framework.Graphics;
 
 [assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
 
@@ -29,6 +31,9 @@ namespace MyGame.Tests
                 game.Components.Add(new GameRun(game, onFrame));
                 game.Run();
             }
+            // MonoGame deletes a disposed game's GL context in the next game's run loop, after SDL
+            // has closed its display, and Mesa crashes on it: the context went with the display.
+            ((IList)typeof(GraphicsDevice).GetField("_disposeContexts", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null)).Clear();
         }
 
         public static T Get<T>(Game1 game, string field)
