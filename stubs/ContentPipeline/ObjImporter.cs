@@ -3,7 +3,6 @@
 using System;
 using System.Globalization;
 using System.IO;
-using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Content.Pipeline;
 using Microsoft.Xna.Framework.Content.Pipeline.Graphics;
 

@@ -26,7 +26,7 @@ namespace MyGame
             foreach (ModelMesh mesh in Model.Meshes)
             {
                 BoundingSphere transformed = mesh.BoundingSphere.Transform(modelTransforms[mesh.ParentBone.Index]);
-                boundingSphere = BoundingSphere.CreateMerged(boundingSphere, transformed);
+                boundingSphere = mesh == Model.Meshes[0] ? transformed : BoundingSphere.CreateMerged(boundingSphere, transformed);
             }
         }
 
