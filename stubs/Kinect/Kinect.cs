@@ -1,7 +1,7 @@
 // Stand-in for the Kinect for Windows SDK 1.x (Microsoft.Kinect): there is no sensor here. One sensor
 // is connected when the environment variable KINECT_SKELETONS names a skeleton file: one frame a
-// line of `JointType x y z` groups (metres); an empty line has no tracked skeleton; after the last
-// line the last frame repeats.
+// line of `JointType x y z` groups (metres), led by the skeleton's slot (0-5) where it isn't the
+// first; an empty line has no tracked skeleton; after the last line the last frame repeats.
 using System;
 using System.Globalization;
 using System.IO;
@@ -111,10 +111,11 @@ namespace Microsoft.Kinect
             Skeleton[] skeletons = new Skeleton[6];
             for (int i = 0; i < skeletons.Length; i++)
                 skeletons[i] = new Skeleton();
-            for (int i = 0; i + 3 < parts.Length; i += 4)
+            int slot = parts.Length % 4 == 1 ? int.Parse(parts[0]) : 0;
+            for (int i = parts.Length % 4; i + 3 < parts.Length; i += 4)
             {
-                skeletons[0].TrackingState = SkeletonTrackingState.Tracked;
-                skeletons[0].Joints[Enum.Parse<JointType>(parts[i])] = new Joint
+                skeletons[slot].TrackingState = SkeletonTrackingState.Tracked;
+                skeletons[slot].Joints[Enum.Parse<JointType>(parts[i])] = new Joint
                 {
                     TrackingState = JointTrackingState.Tracked,
                     Position = new SkeletonPoint

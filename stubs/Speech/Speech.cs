@@ -1,6 +1,8 @@
 // Stand-in for Microsoft.Speech.Recognition (the Microsoft Speech Platform), which no registry serves
 // and which wants a microphone: the recognizer hears typed lines from standard input in place of the
-// default audio device, and recognizes each line that is one of the loaded grammars' choices.
+// default audio device, and recognizes each line that is one of the loaded grammars' choices. A
+// grammar takes its builder's culture (by default the system's) when it is built, and loads only in
+// the recognizer's own.
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -35,16 +37,18 @@ namespace Microsoft.Speech.Recognition
             Choices = alternateChoices;
         }
 
-        public CultureInfo Culture { get; set; }
+        public CultureInfo Culture { get; set; } = CultureInfo.CurrentUICulture;
     }
 
     public class Grammar
     {
-        internal readonly GrammarBuilder Builder;
+        internal readonly string[] Phrases;
+        internal readonly CultureInfo Culture;
 
         public Grammar(GrammarBuilder builder)
         {
-            Builder = builder;
+            Phrases = builder.Choices.Phrases;
+            Culture = builder.Culture;
         }
     }
 
@@ -66,6 +70,7 @@ namespace Microsoft.Speech.Recognition
     public class SpeechRecognitionEngine
     {
         private readonly List<string> phrases = new List<string>();
+        private readonly RecognizerInfo recognizerInfo = new RecognizerInfo();
 
         public event EventHandler<SpeechRecognizedEventArgs> SpeechRecognized;
 
@@ -82,13 +87,20 @@ namespace Microsoft.Speech.Recognition
             return new[] { new RecognizerInfo() };
         }
 
+        public RecognizerInfo RecognizerInfo
+        {
+            get { return recognizerInfo; }
+        }
+
         public void SetInputToDefaultAudioDevice()
         {
         }
 
         public void LoadGrammar(Grammar grammar)
         {
-            phrases.AddRange(grammar.Builder.Choices.Phrases);
+            if (grammar.Culture.Name != recognizerInfo.Culture.Name)
+                throw new InvalidOperationException("The grammar's language is not the recognizer's.");
+            phrases.AddRange(grammar.Phrases);
         }
 
         public void RecognizeAsync(RecognizeMode mode)

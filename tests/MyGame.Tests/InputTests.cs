@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Concurrent;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using Microsoft.Xna.Framework;
@@ -25,6 +26,8 @@ namespace MyGame.Tests
         [Fact]
         public void VoiceFliesIntoHallTwoAndBack()
         {
+            // the system's language is not the Russian recognizer's
+            CultureInfo.CurrentCulture = CultureInfo.CurrentUICulture = new CultureInfo("en-US");
             TypedLines input = new TypedLines();
             Console.SetIn(input);
             Vector3 afterUnknown = Vector3.Zero, atHall = Vector3.Zero, afterOne = Vector3.Zero, back = Vector3.Zero;
@@ -70,9 +73,10 @@ namespace MyGame.Tests
         public void HandHeldOverHallThreeFliesThereAndHomeFliesBack()
         {
             string path = Path.GetTempFileName();
-            File.WriteAllLines(path, Enumerable.Repeat("ShoulderCenter 0 0.3 2", 150)
-                .Concat(Enumerable.Repeat("ShoulderCenter 0 0.3 2 HandRight 0.15 0.07 1.6", 330))
-                .Append("ShoulderCenter 0 0.3 2 HandRight 0.01 0.19 1.6"));
+            // the user is tracked in the third of the sensor's skeleton slots
+            File.WriteAllLines(path, Enumerable.Repeat("2 ShoulderCenter 0 0.3 2", 150)
+                .Concat(Enumerable.Repeat("2 ShoulderCenter 0 0.3 2 HandRight 0.15 0.07 1.6", 330))
+                .Append("2 ShoulderCenter 0 0.3 2 HandRight 0.01 0.19 1.6"));
             Environment.SetEnvironmentVariable("KINECT_SKELETONS", path);
             bool zoomedWithoutHand = false;
             Color[] pixels = new Color[1920 * 1080];

@@ -182,8 +182,8 @@ namespace MyGame
                 "один", "два", "три", "четыре", "назад"
             });
             var gb = new GrammarBuilder(numbers);
+            gb.Culture = _recognizer.RecognizerInfo.Culture;
             var g = new Grammar(gb);
-            gb.Culture = System.Globalization.CultureInfo.CurrentCulture;
             _recognizer.LoadGrammar(g);
             _recognizer.SpeechRecognized += new EventHandler<SpeechRecognizedEventArgs>(_recognizer_SpeechRecognized);
 
@@ -345,9 +345,8 @@ namespace MyGame
                             skeletonDetected = false;
                         }
 
-                        int userId = 0;
                         Skeleton playerSkeleton = null;
-                        playerSkeleton = SkeletonData[userId];
+                        playerSkeleton = activeSkeleton;
                         if (playerSkeleton != null)
                         {
                             this.SkeletonUpdated(playerSkeleton);
