@@ -70,7 +70,6 @@ namespace Microsoft.Speech.Recognition
     public class SpeechRecognitionEngine
     {
         private readonly List<string> phrases = new List<string>();
-        private readonly RecognizerInfo recognizerInfo = new RecognizerInfo();
 
         public event EventHandler<SpeechRecognizedEventArgs> SpeechRecognized;
 
@@ -87,10 +86,7 @@ namespace Microsoft.Speech.Recognition
             return new[] { new RecognizerInfo() };
         }
 
-        public RecognizerInfo RecognizerInfo
-        {
-            get { return recognizerInfo; }
-        }
+        public RecognizerInfo RecognizerInfo { get; } = new RecognizerInfo();
 
         public void SetInputToDefaultAudioDevice()
         {
@@ -98,7 +94,7 @@ namespace Microsoft.Speech.Recognition
 
         public void LoadGrammar(Grammar grammar)
         {
-            if (grammar.Culture.Name != recognizerInfo.Culture.Name)
+            if (grammar.Culture.Name != RecognizerInfo.Culture.Name)
                 throw new InvalidOperationException("The grammar's language is not the recognizer's.");
             phrases.AddRange(grammar.Phrases);
         }
