@@ -345,11 +345,9 @@ namespace MyGame
                             skeletonDetected = false;
                         }
 
-                        Skeleton playerSkeleton = null;
-                        playerSkeleton = activeSkeleton;
-                        if (playerSkeleton != null)
+                        if (activeSkeleton != null)
                         {
-                            this.SkeletonUpdated(playerSkeleton);
+                            this.SkeletonUpdated(activeSkeleton);
                             if (this.ActiveHand != null)
                                 CheckPosition(gameTime);
                         }
