@@ -511,34 +511,34 @@ namespace MyGame
         /// <param name="scaledY">out parameter of scaled y position.</param>
         private void ScaleXY(Joint shoulderCenter, bool rightHand, Joint joint, out int scaledX, out int scaledY)
         {
-            double scaledX1 = width;
-            double scaledX2 = 0;
-            double scaledY1 = this.ScaleY(joint);
+            double screenWidth = width;
+            double x = 0;
+            double y = this.ScaleY(joint);
             if (rightHand)
             {
-                scaledX2 = (joint.Position.X - shoulderCenter.Position.X) * scaledX1 * 2;
+                x = (joint.Position.X - shoulderCenter.Position.X) * screenWidth * 2;
             }
             else
             {
-                scaledX2 = scaledX1 - ((shoulderCenter.Position.X - joint.Position.X) * (scaledX1 * 2));
+                x = screenWidth - ((shoulderCenter.Position.X - joint.Position.X) * (screenWidth * 2));
             }
 
-            if (scaledX2 < 0)
+            if (x < 0)
             {
-                scaledX2 = 0;
+                x = 0;
             }
-            else if (scaledX2 > scaledX1 - 5)
+            else if (x > screenWidth - 5)
             {
-                scaledX2 = scaledX1 - 5;
-            }
-
-            if (scaledY1 < 0)
-            {
-                scaledY1 = 0;
+                x = screenWidth - 5;
             }
 
-            scaledX = (int)scaledX2;
-            scaledY = (int)scaledY1;
+            if (y < 0)
+            {
+                y = 0;
+            }
+
+            scaledX = (int)x;
+            scaledY = (int)y;
         }
 
         protected override void Draw(GameTime gameTime)
