@@ -452,15 +452,15 @@ namespace MyGame
             Joint hand_left = skeleton.Joints[JointType.HandLeft];
             Joint hand_right = skeleton.Joints[JointType.HandRight];
 
-            var handLeft_Position = hand_left.Position.Z;
-            var handRight_Position = hand_right.Position.Z;
+            var handLeft_Depth = hand_left.Position.Z;
+            var handRight_Depth = hand_right.Position.Z;
 
             ScaleXY(skeleton.Joints[JointType.ShoulderCenter], false, hand_left, out scaledX_L, out scaledY_L);
             ScaleXY(skeleton.Joints[JointType.ShoulderCenter], true, hand_right, out scaledX_R, out scaledY_R);
 
 
             if ((hand_left.TrackingState == JointTrackingState.Tracked) &&
-                 (handLeft_Position < handRight_Position) &&
+                 (handLeft_Depth < handRight_Depth) &&
                  (scaledY_L < height))
             {
                 this.ActiveHand.IsLeft = true;
