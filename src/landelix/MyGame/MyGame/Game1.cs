@@ -544,8 +544,6 @@ namespace MyGame
         protected override void Draw(GameTime gameTime)
         {
             GraphicsDevice.BlendState = BlendState.Opaque;
-
-            GraphicsDevice.BlendState = BlendState.Opaque;
             GraphicsDevice.SetRenderTarget(colorTarget);
             GraphicsDevice.Clear(Color.Black);
 
