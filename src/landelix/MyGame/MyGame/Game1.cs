@@ -584,7 +584,7 @@ namespace MyGame
             if (zal_zoom)
             {
                 SharedSpriteBatch.Draw(home, new Rectangle(10, 10, 30, 60), null, Color.White);
-                SharedSpriteBatch.Draw(home, new Rectangle(970, 10, 30, 60), null, Color.White);
+                SharedSpriteBatch.Draw(home, new Rectangle(10 + width_dop, 10, 30, 60), null, Color.White);
             }
 
             if (this.skeletonDetected)
