@@ -206,19 +206,19 @@ namespace MyGame
             rastr = Content.Load<Texture2D>("rastr4");
 
             models.Add(new CModel(
-                Content.Load<Microsoft.Xna.Framework.Graphics.Model>("room"),
+                Content.Load<Model>("room"),
                 Vector3.Zero, Vector3.Zero, new Vector3(140), GraphicsDevice));
             models.Add(new CModel(
-                Content.Load<Microsoft.Xna.Framework.Graphics.Model>("teapot"),
+                Content.Load<Model>("teapot"),
                 new Vector3(-200, 0, 300), Vector3.Zero, new Vector3(50), GraphicsDevice));
             models.Add(new CModel(
-                Content.Load<Microsoft.Xna.Framework.Graphics.Model>("teapot"),
+                Content.Load<Model>("teapot"),
                 new Vector3(2400, 0, -2400), Vector3.Zero, new Vector3(50), GraphicsDevice));
             models.Add(new CModel(
-                Content.Load<Microsoft.Xna.Framework.Graphics.Model>("teapot"),
+                Content.Load<Model>("teapot"),
                 new Vector3(0, 0, -3000), Vector3.Zero, new Vector3(50), GraphicsDevice));
             models.Add(new CModel(
-                Content.Load<Microsoft.Xna.Framework.Graphics.Model>("teapot"),
+                Content.Load<Model>("teapot"),
                 new Vector3(2200, 0, 600), Vector3.Zero, new Vector3(50), GraphicsDevice));
 
             effect_depth = Content.Load<Effect>("ShadowDepthEffect");
